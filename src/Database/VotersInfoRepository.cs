@@ -308,12 +308,11 @@ namespace Welritec.SCMS.Apps.Database
                 var voters = _databaseContext.Voters;
                 await voters.ForEachAsync(v =>
                 {
-                    // Adrress and Name are read without a null check, so one voter with either
-                    // null throws; the catch then returns false, and nothing is saved or deleted.
-                    v.Adrress = new byte[v.Adrress.Length];
+                    // Images that have not arrived yet stay empty, as FName does.
+                    v.Adrress = new byte[v.Adrress?.Length ?? 0];
                     // Byte fields are replaced with zero-filled arrays of the same length, and the
                     // text fields are blanked.
-                    v.Name = new byte[v.Name.Length];
+                    v.Name = new byte[v.Name?.Length ?? 0];
                     v.FName = new byte[v.FName?.Length ?? 0];
                     v.Area = "";
                     v.BCode = "";

@@ -3,7 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Welritec.SCMS.Apps.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+    using View = Xamarin.Forms.View;
+
     public partial class SearchResultView : ContentPage
     {
         /// <summary>
