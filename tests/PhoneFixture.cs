@@ -78,9 +78,10 @@ namespace Welritec.SCMS.Tests
         {
             var login = (LoginPage)Restart();
             Find<Entry>(login, "txtMobile").Text = mobile;
+            var mark = Mark;
             Find<Button>(login, "btnSendPin").SendClicked();
             Match pin = null;
-            WaitFor(() => (pin = Regex.Match(Output(), $@"\[sms\] to {mobile}: PIN (\d+)", RegexOptions.RightToLeft)).Success, what: "PIN");
+            WaitFor(() => (pin = Regex.Match(Output(mark), $@"\[sms\] to {mobile}: PIN (\d+)")).Success, what: "PIN");
             WaitFor(() => ((VisualElement)Find<Entry>(login, "txtPin").Parent).IsVisible, what: "PIN stage");
             Find<Entry>(login, "txtPin").Text = pin.Groups[1].Value;
             Find<Button>(login, "btnVerify").SendClicked();
