@@ -34,6 +34,7 @@ namespace Welritec.SCMS.Tests
             Console.SetOut(output);
             server.StartAsync().Wait();
             Constant.ServerAddress = server.Urls.First() + "/";
+            Restart();
         }
 
         /// <summary>
