@@ -73,11 +73,12 @@ namespace Welritec.SCMS.Tests
             ((IElementController)root).LogicalChildren.SelectMany(c => Descendants(c).Prepend(c));
 
         /// <summary>
-        /// Signs in through the login page of a fresh phone, as a user does, and gives the drawer.
+        /// Signs in through the login page (by default that of a fresh phone), as a user does, and
+        /// gives the drawer.
         /// </summary>
-        public static NavigationDrawer SignIn(string mobile, string userName = "Ali", bool provincial = false)
+        public static NavigationDrawer SignIn(string mobile, string userName = "Ali", bool provincial = false, LoginPage login = null)
         {
-            var login = (LoginPage)Restart();
+            login = login ?? (LoginPage)Restart();
             Find<Entry>(login, "txtMobile").Text = mobile;
             var mark = Mark;
             Find<Button>(login, "btnSendPin").SendClicked();
