@@ -31,6 +31,7 @@ namespace Welritec.SCMS.Tests
             Assert.False(drawer.IsPresented);
 
             SearchTests.Result(SearchTests.Search(drawer, "3520100000011"));
+            Settle();
             MarkedVotersTests.Open(drawer, 0);
 
             AssertSignedOut();
@@ -41,6 +42,7 @@ namespace Welritec.SCMS.Tests
         public void TheLogoutMessageLogsOut()
         {
             SearchTests.Result(SearchTests.Search(SignIn("03001110010"), "3520100000011"));
+            Settle();
 
             MessagingCenter.Send(new object(), "Logout");
 

@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xunit;
 using Welritec.SCMS.Apps.Database;
 using Welritec.SCMS.Apps.Helpers;
+using Welritec.SCMS.Apps.Model;
 using Welritec.SCMS.Apps.View;
 using Welritec.SCMS.Server;
 
@@ -49,11 +50,38 @@ namespace Welritec.SCMS.Tests
         /// </summary>
         public static Page Restart(bool keepData = false)
         {
+            if (Phone.Phone.App != null)
+            {
+                if (!keepData)
+                    Settle();
+                MessagingCenter.Unsubscribe<object>(Phone.Phone.App, "Logout");
+            }
             if (!keepData)
                 Environment.SetEnvironmentVariable("SCMS_APP_DATA", Directory.CreateTempSubdirectory("scms").FullName);
-            if (Phone.Phone.App != null)
-                MessagingCenter.Unsubscribe<object>(Phone.Phone.App, "Logout");
             return Phone.Phone.Start().MainPage;
+        }
+
+        /// <summary>
+        /// Waits until no block job is pending or running, so that none calls the server after its
+        /// sign-in has gone.
+        /// </summary>
+        public static void Settle()
+        {
+            bool Settled()
+            {
+                try
+                {
+                    using (var db = Database())
+                        return !db.BlockCodes.Any(b => b.DownStatus == JobStatus.None || b.DownStatus == JobStatus.Started || b.UpStatus == JobStatus.Started);
+                }
+                catch (Exception)
+                {
+                    return true;
+                }
+            }
+            WaitFor(Settled, 60, "sync settled");
+            Thread.Sleep(300);
+            WaitFor(Settled, 60, "sync settled");
         }
 
         public static void WaitFor(Func<bool> condition, int seconds = 10, string what = "condition")
