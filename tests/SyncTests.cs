@@ -66,6 +66,8 @@ namespace Welritec.SCMS.Tests
         {
             var drawer = SignIn("03001110009");
             SearchTests.Result(SearchTests.Search(drawer, "3520100000061"));
+            using (var db = Database())
+                db.Database.ExecuteSqlRaw("delete from VoterAccessLogs");
             Settings.Token = Guid.NewGuid().ToString();
             SyncJob.Sync();
 

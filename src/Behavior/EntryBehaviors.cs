@@ -4,12 +4,10 @@ using Xamarin.Forms;
 namespace Welritec.SCMS.Apps.Behavior
 {
     /// <summary>
-    /// Keeps an entry's text at most MaxLength characters long.
+    /// Checks an entry's text on every change.
     /// </summary>
-    public class EntryLengthValidatorBehavior : Behavior<Entry>
+    public abstract class EntryValidatorBehavior : Behavior<Entry>
     {
-        public int MaxLength { get; set; }
-
         protected override void OnAttachedTo(Entry entry)
         {
             entry.TextChanged += OnTextChanged;
@@ -22,7 +20,17 @@ namespace Welritec.SCMS.Apps.Behavior
             base.OnDetachingFrom(entry);
         }
 
-        void OnTextChanged(object sender, TextChangedEventArgs e)
+        protected abstract void OnTextChanged(object sender, TextChangedEventArgs e);
+    }
+
+    /// <summary>
+    /// Keeps an entry's text at most MaxLength characters long.
+    /// </summary>
+    public class EntryLengthValidatorBehavior : EntryValidatorBehavior
+    {
+        public int MaxLength { get; set; }
+
+        protected override void OnTextChanged(object sender, TextChangedEventArgs e)
         {
             if (e.NewTextValue?.Length > MaxLength)
                 ((Entry)sender).Text = e.NewTextValue.Substring(0, MaxLength);
@@ -32,21 +40,9 @@ namespace Welritec.SCMS.Apps.Behavior
     /// <summary>
     /// Lets digits and the CNIC's dashes into an entry; any other character undoes the change.
     /// </summary>
-    public class EntryNumericValidatorBehavior : Behavior<Entry>
+    public class EntryNumericValidatorBehavior : EntryValidatorBehavior
     {
-        protected override void OnAttachedTo(Entry entry)
-        {
-            entry.TextChanged += OnTextChanged;
-            base.OnAttachedTo(entry);
-        }
-
-        protected override void OnDetachingFrom(Entry entry)
-        {
-            entry.TextChanged -= OnTextChanged;
-            base.OnDetachingFrom(entry);
-        }
-
-        void OnTextChanged(object sender, TextChangedEventArgs e)
+        protected override void OnTextChanged(object sender, TextChangedEventArgs e)
         {
             if (e.NewTextValue != null && !e.NewTextValue.All(c => char.IsDigit(c) || c == '-'))
                 ((Entry)sender).Text = e.OldTextValue;

@@ -56,7 +56,6 @@ namespace Welritec.SCMS.Phone
                     if (e.PropertyName == nameof(FlyoutPage.Detail))
                         Show(flyout.Detail);
                 };
-                flyout.Flyout.SendAppearing();
                 Show(flyout.Detail);
             }
             else if (page != null)
