@@ -48,12 +48,12 @@ namespace Welritec.SCMS.Apps.Converter
     }
 
     /// <summary>
-    /// True when the enum value's name or number is the parameter.
+    /// True when the enum value's name is the parameter.
     /// </summary>
     public class EnumToBooleanConverter : OneWayConverter
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
-            value != null && (value.ToString() == parameter?.ToString() || System.Convert.ToInt32(value).ToString() == parameter?.ToString());
+            value != null && value.ToString() == parameter?.ToString();
     }
 
     /// <summary>
