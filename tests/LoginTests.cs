@@ -14,8 +14,10 @@ namespace Welritec.SCMS.Tests
         [Fact]
         public void WizardSignsInAndTheSignInSurvivesARestart()
         {
-            var drawer = SignIn("03001110001", "Ali", provincial: true);
+            var login = (LoginPage)Restart();
+            var drawer = SignIn("03001110001", "Ali", provincial: true, login: login);
 
+            Assert.Equal(new[] { "PP-140", "PP-141" }, Find<Picker>(login, "pickConstituency").Items);
             Assert.IsType<SearchVoterView>(((NavigationPage)drawer.Detail).CurrentPage);
             Assert.IsType<NavigationDrawer>(Restart(keepData: true));
             Assert.Equal(("03001110001", "Ali", (byte)1), (Settings.Mobile, Settings.UserName, Settings.GeoLocationType));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -117,11 +118,24 @@ namespace Welritec.SCMS.Tests
             Find<Button>(login, "btnVerify").SendClicked();
             WaitFor(() => Find<Entry>(login, "txtUserName").Parent is VisualElement stage && stage.IsVisible, what: "user name stage");
             Find<Entry>(login, "txtUserName").Text = userName;
-            Find<Button>(login, "btnSaveUserName").SendClicked();
+            if (provincial)
+            {
+                // PP is tapped as the wizard steps on to the constituency stage, before its list
+                // has loaded, on the main thread as Save is.
+                var wizard = (INotifyPropertyChanged)login.BindingContext;
+                PropertyChangedEventHandler tap = null;
+                tap = (sender, e) =>
+                {
+                    if (e.PropertyName != "EnumCurrentLoginStage")
+                        return;
+                    wizard.PropertyChanged -= tap;
+                    Find<Button>(login, "btnProvincial").SendClicked();
+                };
+                wizard.PropertyChanged += tap;
+            }
+            Device.BeginInvokeOnMainThread(Find<Button>(login, "btnSaveUserName").SendClicked);
             var picker = Find<Picker>(login, "pickConstituency");
             WaitFor(() => picker.Items.Count > 0, what: "constituencies");
-            if (provincial)
-                Find<Button>(login, "btnProvincial").SendClicked();
             picker.SelectedIndex = 0;
             Find<Button>(login, "btnNext").SendClicked();
             WaitFor(() => Application.Current.MainPage is NavigationDrawer, what: "drawer");

@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Xamarin.Forms;
 using Xunit;
@@ -76,6 +81,59 @@ namespace Welritec.SCMS.Tests
                 Assert.False(db.Voters.Any());
         }
 
+        [Fact]
+        public void AVoterWithoutImagesOnTheServerHoldsBackNoOtherBlock()
+        {
+            SignIn("03001110012");
+            using (var db = Database())
+            {
+                db.Voters.AddRange(new VoterInfo { Id = 3520100000099, BId = 101, GNo = "1" }, new VoterInfo { Id = 3520100000031, BId = 102, GNo = "3" });
+                db.SaveChanges();
+                WaitFor(() => db.Voters.AsNoTracking().Single(v => v.Id == 3520100000031).Name?.Length > 0, Idle, "images of block 102");
+                Thread.Sleep(2000);
+                Assert.InRange(db.Voters.AsNoTracking().Single(v => v.Id == 3520100000099).DownloadTries, 1, 2);
+            }
+        }
+
+        [Fact]
+        public void FailedImageAndAccessLogCallsAreNotRepeatedAtOnce()
+        {
+            SignIn("03001110013");
+            var calls = new ConcurrentQueue<string>();
+            var failing = WebApplication.Create();
+            failing.Urls.Add("http://127.0.0.1:0");
+            failing.Run(context =>
+            {
+                calls.Enqueue(context.Request.Path);
+                if (HttpMethods.IsPost(context.Request.Method))
+                    context.Abort();
+                else
+                    context.Response.StatusCode = 500;
+                return Task.CompletedTask;
+            });
+            failing.StartAsync().Wait();
+            var server = Constant.ServerAddress;
+            try
+            {
+                Constant.ServerAddress = failing.Urls.First() + "/";
+                using (var db = Database())
+                {
+                    db.Voters.Add(new VoterInfo { Id = 3520100000031, BId = 102, GNo = "3" });
+                    db.VoterAccessLogs.Add(new VoterAccessLog { Voter_Id = 3520100000031 });
+                    db.SaveChanges();
+                }
+                WaitFor(() => calls.Contains("/api/v4/voters/images") && calls.Contains("/api/accesslogs"), Idle, "both calls");
+                Thread.Sleep(2000);
+                Assert.InRange(calls.Count(p => p == "/api/v4/voters/images"), 1, 2);
+                Assert.InRange(calls.Count(p => p == "/api/accesslogs"), 1, 2);
+            }
+            finally
+            {
+                Constant.ServerAddress = server;
+                failing.StopAsync().Wait();
+            }
+        }
+
         static DatabaseContext Isolated()
         {
             var db = new DatabaseContext { DbPath = Path.Combine(Directory.CreateTempSubdirectory("rules").FullName, "rules.db") };
@@ -112,6 +170,17 @@ namespace Welritec.SCMS.Tests
 
                 blocks.Add(new BlockCode { BId = 3, DownStatus = JobStatus.Started, JobStartedAt = now });
                 Assert.True(blocks.AnyOngoing());
+            }
+        }
+
+        [Fact]
+        public void GetCodeGivesTheStoredCodeOfABlock()
+        {
+            using (var db = Isolated())
+            {
+                var blocks = new BlockCodesRepository(db);
+                blocks.Add(new BlockCode { BId = 5, Code = "105" });
+                Assert.Equal(("105", ""), (blocks.GetCode(5), blocks.GetCode(6)));
             }
         }
 

@@ -308,6 +308,7 @@ namespace Welritec.SCMS.Apps.Database
                 bool success = false;
                 if(oBlockCode != null)
                 {
+                    returnData = oBlockCode.Code;
                     success = true;
                 }
                 Log.Trace(success, nameof(GetCode));

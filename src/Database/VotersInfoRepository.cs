@@ -199,8 +199,8 @@ namespace Welritec.SCMS.Apps.Database
 
         public ApiResult<List<VoterInfo>> GetForUpSync(BlockCode blockCode)
         {
-            // On an exception Result stays null, while an empty match gives an empty list with
-            // SyncUpNoVoter.
+            // On an exception Result stays null with GenericUnknown, while an empty match gives an
+            // empty list with SyncUpNoVoter.
             var ret = new ApiResult<List<VoterInfo>>(null);
             try
             {
@@ -227,6 +227,7 @@ namespace Welritec.SCMS.Apps.Database
             catch (Exception e)
             {
                 AppCenter.TrackError(e);
+                ret.Status = ApiStatus.GenericUnknown;
             }
             return ret;
         }

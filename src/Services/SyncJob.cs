@@ -132,6 +132,7 @@ namespace Welritec.SCMS.Apps.Services
                         catch (Exception ex)
                         {
                             AppCenter.TrackError(ex);
+                            Thread.Sleep(30000);
                         }
                     }
                 }
@@ -164,10 +165,10 @@ namespace Welritec.SCMS.Apps.Services
                         try
                         {
                             // Voters whose Name is still null or empty have no detail images yet.
-                            // Fifteen are picked per pass, by block, then fewest tries, then GNo.
+                            // Fifteen are picked per pass, by fewest tries, then block, then GNo.
                             var geotagsToSync = db.Voters
-                                                                  .OrderBy(x => x.BId)
-                                                                  .ThenBy(x => x.DownloadTries)
+                                                                  .OrderBy(x => x.DownloadTries)
+                                                                  .ThenBy(x => x.BId)
                                                                   .ThenBy(x => x.GNo)
                                                                   .Where(x => x.Name == null || x.Name.Length == 0)
                                                                   .Select(x => new { x.GNo, x.BId })
@@ -206,8 +207,7 @@ namespace Welritec.SCMS.Apps.Services
                                                        Adrress = (byte[])p["adrress"]
                                                    }).ToList();
                                 // A voter missing from the response gets one more DownloadTries,
-                                // which moves it behind its untried neighbours in the next batch
-                                // of the same block.
+                                // which moves it behind the untried voters of every block.
                                 foreach (VoterInfo voter in db.Voters.Where(x => targetCNICs.Contains(x.Id)).ToList())
                                 {
                                     var voterImages = votersImages.FirstOrDefault(x => x.Id == voter.Id);
@@ -221,13 +221,18 @@ namespace Welritec.SCMS.Apps.Services
                                     }
                                 }
                                 db.SaveChanges();
+                                // A batch that brings no images waits before the next pass.
+                                if (votersImages.Count == 0)
+                                    Thread.Sleep(30000);
                             }
                             else if (resp.StatusCode == HttpStatusCode.Unauthorized)
                             {
                                 client.Dispose();
-                                // After asking for logout, the loop keeps polling every pass.
+                                // After asking for logout, the loop waits below and then keeps polling.
                                 MessagingCenter.Send<object>(new object(), "Logout");
                             }
+                            if (!resp.IsSuccessStatusCode)
+                                Thread.Sleep(30000);
                         }
                         catch (Exception ex)
                         {

@@ -181,6 +181,7 @@ namespace Welritec.SCMS.Apps.ViewModel {
             }
 
             this._cachedGeoLocations = result.Result.ToList<GeolocationDTO>();
+            this.Constituencies.Clear();
             this._cachedGeoLocations.Where(g => g.Type == this.AccessLevel).ToList().ForEach(this.Constituencies.Add);
 
             // With no constituency of the current type, Constituency keeps its previous value,

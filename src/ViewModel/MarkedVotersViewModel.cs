@@ -87,6 +87,7 @@ namespace Welritec.SCMS.Apps.ViewModel {
             this.Dialogs.ShowLoading("انتظار فرمایں، آپ کے ووٹرز کا ڈیٹا ڈاونلوڈ کیا جا رہا ہے۔", MaskType.Black);
             ApiResult<List<VoterInfo>> result = await VoterApiHelper.MyMarkedVoters();
 
+            if (result.Status == ApiStatus.Ok)
             using (var unitOfWork = new UnitOfWork()) {
                 unitOfWork.IVotersInfoRepository.AddList(result.Result);
             }

@@ -77,14 +77,16 @@ namespace Welritec.SCMS.Apps.ViewModel {
                                     dbc.SaveChanges();
                                 }
 
-                                // Blocks is matched by BId. Changes are posted to the main thread
-                                // because the collection is bound to the UI.
-                                var bindableBlock = Blocks.FirstOrDefault(x => x.Id == block.BId);
-                                if (bindableBlock == null) {
-                                    Device.BeginInvokeOnMainThread(() => Blocks.Add(BlockCodeBindable.From(block)));
-                                } else {
-                                    Device.BeginInvokeOnMainThread(() => bindableBlock.Update(block));
-                                }
+                                // Blocks is matched by BId, and changed, on the main thread because
+                                // the collection is bound to the UI.
+                                Device.BeginInvokeOnMainThread(() => {
+                                    var bindableBlock = Blocks.FirstOrDefault(x => x.Id == block.BId);
+                                    if (bindableBlock == null) {
+                                        Blocks.Add(BlockCodeBindable.From(block));
+                                    } else {
+                                        bindableBlock.Update(block);
+                                    }
+                                });
                             }
                         }
                     } catch (Exception ex) {

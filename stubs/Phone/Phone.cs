@@ -94,6 +94,8 @@ namespace Welritec.SCMS.Phone
         {
             mainThread = new Thread(() =>
             {
+                // As on a phone's UI thread, an await begun here goes on here.
+                SynchronizationContext.SetSynchronizationContext(new MainContext(mainQueue));
                 foreach (var action in mainQueue.GetConsumingEnumerable())
                 {
                     try { action(); }
@@ -117,6 +119,15 @@ namespace Welritec.SCMS.Phone
             size switch { NamedSize.Micro => 10, NamedSize.Small => 12, NamedSize.Medium => 16, NamedSize.Large => 20, _ => 14 };
 
         public void OpenUriAction(Uri uri) => Console.WriteLine($"[open] {uri}");
+
+        class MainContext : SynchronizationContext
+        {
+            readonly BlockingCollection<Action> queue;
+
+            public MainContext(BlockingCollection<Action> queue) => this.queue = queue;
+
+            public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+        }
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
