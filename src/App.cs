@@ -38,7 +38,7 @@ namespace Welritec.SCMS.Apps
         async Task Logout()
         {
             using (var unitOfWork = new UnitOfWork())
-                await unitOfWork.IVotersInfoRepository.ClearData();
+                await unitOfWork.VotersInfoRepository.ClearData();
             Settings.Token = Settings.UserName = Settings.Mobile = "";
             MigrateDatabase();
             Device.BeginInvokeOnMainThread(() => MainPage = new LoginPage());

@@ -39,7 +39,7 @@ namespace Welritec.SCMS.Tests
 
             result.PartyAffiliationProCommand.Execute(result.VoterList[0]);
             using (var unitOfWork = new UnitOfWork())
-                Assert.Equal(voter.Id, unitOfWork.IVotersInfoRepository.GetForUpSync(new BlockCode { BId = 101 }).Result.Single().Id);
+                Assert.Equal(voter.Id, unitOfWork.VotersInfoRepository.GetForUpSync(new BlockCode { BId = 101 }).Result.Single().Id);
             result.PartyAffiliationAgainstCommand.Execute(result.VoterList[0]);
             Assert.Equal(PartyAffiliations.Against, Stored(voter.Id).PA);
 

@@ -31,7 +31,7 @@ namespace Welritec.SCMS.Apps.Database
         /// <summary>
         /// get voters info repository
         /// </summary>
-        public VotersInfoRepository IVotersInfoRepository
+        public VotersInfoRepository VotersInfoRepository
         {
             // Created lazily on first access and reused for the lifetime of this object.
             get
@@ -46,7 +46,7 @@ namespace Welritec.SCMS.Apps.Database
         /// <summary>
         /// get blockcode repository 
         /// </summary>
-        public BlockCodesRepository IBlockCodesRepository
+        public BlockCodesRepository BlockCodesRepository
         {
             // Created lazily on first access and reused for the lifetime of this object.
             get

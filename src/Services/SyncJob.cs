@@ -273,7 +273,7 @@ namespace Welritec.SCMS.Apps.Services
                     nextBlockId = _blocksQueue.Take();
                     uow = new UnitOfWork();
                     {
-                        var block = uow.IBlockCodesRepository.GetById(nextBlockId);
+                        var block = uow.BlockCodesRepository.GetById(nextBlockId);
                         if (block.Status == ApiStatus.Ok)
                         {
                             var blockCode = block.Result;
@@ -311,37 +311,37 @@ namespace Welritec.SCMS.Apps.Services
                                 // This flag is set even when the sibling call fails, so that fetch
                                 // is not repeated for this block.
                                 blockCode.SiblingsDownloaded = 1;
-                                uow.IBlockCodesRepository.Update(blockCode);
+                                uow.BlockCodesRepository.Update(blockCode);
                             }
                             // Started and the start time, in Unix milliseconds, are saved before
                             // the network call, so an interrupted job still shows as started.
                             blockCode.DownStatus = JobStatus.Started;
                             blockCode.JobStartedAt = (long)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-                            uow.IBlockCodesRepository.Update(blockCode);
+                            uow.BlockCodesRepository.Update(blockCode);
                             var voterWebApi = await VoterApiHelper.SyncDownAsync(blockCode.DownSyncTime, blockCode.BId);
                             if (voterWebApi.Status == ApiStatus.Ok)
                             {
-                                uow.IVotersInfoRepository.AddOrUpdate(voterWebApi.Result);
+                                uow.VotersInfoRepository.AddOrUpdate(voterWebApi.Result);
                                 blockCode.DownStatus = JobStatus.Completed;
                                 // The watermark only moves when records arrive. An empty result
                                 // keeps the previous DownSyncTime, so the next request asks from
                                 // the same point.
                                 if (voterWebApi.Result.Count > 0)
                                     blockCode.DownSyncTime = voterWebApi.Result.Max(x => x.TS);
-                                uow.IBlockCodesRepository.Update(blockCode);
+                                uow.BlockCodesRepository.Update(blockCode);
                             }
                             else if (voterWebApi.Status == ApiStatus.Unauthorized)
                             {
                                 MessagingCenter.Send<object>(new object(), "Logout");
                                 blockCode.DownStatus = JobStatus.Logout;
-                                uow.IBlockCodesRepository.UpdateDownsyncStatus(blockCode);
+                                uow.BlockCodesRepository.UpdateDownsyncStatus(blockCode);
                             }
                             else
                             {
                                 blockCode.DownStatus = JobStatus.Failed;
-                                uow.IBlockCodesRepository.UpdateDownsyncStatus(blockCode);
+                                uow.BlockCodesRepository.UpdateDownsyncStatus(blockCode);
                             }
-                            var voterDB = uow.IVotersInfoRepository.GetForUpSync(blockCode);
+                            var voterDB = uow.VotersInfoRepository.GetForUpSync(blockCode);
                             // Returning early here skips the upload and leaves UpStatus untouched.
                             // The finally block still disposes the unit of work.
                             if (voterDB.Status == ApiStatus.SyncUpNoVoter) continue;
@@ -350,7 +350,7 @@ namespace Welritec.SCMS.Apps.Services
                             bool success = voterDB.Status == ApiStatus.Ok;
                             blockCode.UpStatus = JobStatus.Started;
                             blockCode.JobStartedAt = (long)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-                            if (success) success = uow.IBlockCodesRepository.Update(blockCode);
+                            if (success) success = uow.BlockCodesRepository.Update(blockCode);
                             if (success)
                                 success = (await VoterApiHelper.SyncUpAsync(voterDB.Result)).Status == ApiStatus.Ok;
                             // -1 is only a placeholder. It is read only after GetMaxTime has
@@ -358,15 +358,15 @@ namespace Welritec.SCMS.Apps.Services
                             var maxTime = new ApiResult<long>(-1);
                             if (success)
                             {
-                                maxTime = uow.IVotersInfoRepository.GetMaxTime(voterDB.Result);
+                                maxTime = uow.VotersInfoRepository.GetMaxTime(voterDB.Result);
                                 // This is an assignment, not a comparison: success takes the
                                 // result of the status check.
                                 if (success = maxTime.Status == ApiStatus.Ok)
                                     blockCode.UpSyncTime = maxTime.Result;
                             }
-                            if (success) success = uow.IBlockCodesRepository.UpdateUpsyncTime(blockCode);
+                            if (success) success = uow.BlockCodesRepository.UpdateUpsyncTime(blockCode);
                             blockCode.UpStatus = success ? JobStatus.Completed : JobStatus.Failed;
-                            uow.IBlockCodesRepository.UpdateUpsyncStatus(blockCode);
+                            uow.BlockCodesRepository.UpdateUpsyncStatus(blockCode);
                         }
                     }
                 }

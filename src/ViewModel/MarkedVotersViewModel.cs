@@ -73,7 +73,7 @@ namespace Welritec.SCMS.Apps.ViewModel {
             using (var unitOfWork= new UnitOfWork()) {
                 // Marked voters are stored per mobile number, keyed by the number saved in
                 // Settings.
-                var resutl = await unitOfWork.IVotersInfoRepository.GetMarkedVoter(Settings.Mobile);
+                var resutl = await unitOfWork.VotersInfoRepository.GetMarkedVoter(Settings.Mobile);
                 // An empty local list counts as "not downloaded yet" and triggers a download.
                 if (resutl.Result.Count == 0) {
                     await this.DownloadMarkedVoters();
@@ -89,7 +89,7 @@ namespace Welritec.SCMS.Apps.ViewModel {
 
             if (result.Status == ApiStatus.Ok)
             using (var unitOfWork = new UnitOfWork()) {
-                unitOfWork.IVotersInfoRepository.AddList(result.Result);
+                unitOfWork.VotersInfoRepository.AddList(result.Result);
             }
 
             // Only a successful result replaces the list; on failure the previous list stays on

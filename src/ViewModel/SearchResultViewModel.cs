@@ -96,19 +96,19 @@ namespace Welritec.SCMS.Apps.ViewModel {
             var location = await Geolocation.GetLastKnownLocationAsync();
             ApiResult<List<VoterInfo>> result;
             using (var unitOfWork = new UnitOfWork()) {
-                result = unitOfWork.IVotersInfoRepository.GetById(this._id, location);
+                result = unitOfWork.VotersInfoRepository.GetById(this._id, location);
             }
             if (result.Status == ApiStatus.UnknownVoterSearch) {
                 var remote = await VoterApiHelper.SearchVoter(this._id);
                 if (remote.Status == ApiStatus.Ok && remote.Result.Count > 0) {
                     using (var unitOfWork = new UnitOfWork()) {
-                        unitOfWork.IVotersInfoRepository.AddList(remote.Result);
+                        unitOfWork.VotersInfoRepository.AddList(remote.Result);
                         var voter = remote.Result.First(x => x.Id == this._id);
-                        if (!unitOfWork.IBlockCodesRepository.BlockCodeExists(voter.BId)
-                            && unitOfWork.IBlockCodesRepository.Add(new BlockCode { BId = voter.BId, Code = voter.BCode, UC = voter.UC, IsVisible = 1 })) {
+                        if (!unitOfWork.BlockCodesRepository.BlockCodeExists(voter.BId)
+                            && unitOfWork.BlockCodesRepository.Add(new BlockCode { BId = voter.BId, Code = voter.BCode, UC = voter.UC, IsVisible = 1 })) {
                             SyncJob.QueueBlock(voter.BId);
                         }
-                        result = unitOfWork.IVotersInfoRepository.GetById(this._id, location);
+                        result = unitOfWork.VotersInfoRepository.GetById(this._id, location);
                     }
                 } else if (remote.Status != ApiStatus.UnknownVoterSearch) {
                     result.ErrorString = remote.ErrorString;
@@ -136,7 +136,7 @@ namespace Welritec.SCMS.Apps.ViewModel {
             voter.UB = Settings.Mobile;
             voter.TS = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             using (var unitOfWork = new UnitOfWork()) {
-                unitOfWork.IVotersInfoRepository.Update(voter);
+                unitOfWork.VotersInfoRepository.Update(voter);
             }
             var index = this.VoterList.IndexOf(voter);
             if (index >= 0) {
