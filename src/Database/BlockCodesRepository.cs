@@ -21,7 +21,7 @@ namespace Welritec.SCMS.Apps.Database
         public BlockCodesRepository(DatabaseContext databaseContext)
         {
             // A null context fails here, at construction, rather than on the first query.
-            _databaseContext = databaseContext ?? throw new ArgumentNullException("dbContext");
+            _databaseContext = databaseContext ?? throw new ArgumentNullException(nameof(databaseContext));
         }
         #endregion
         /// <summary>

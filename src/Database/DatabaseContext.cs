@@ -44,8 +44,7 @@ namespace Welritec.SCMS.Apps.Database
         {
             try
             {
-                var id = await base.SaveChangesAsync();
-                return id;
+                return await base.SaveChangesAsync();
             }
             catch (Exception)
             {

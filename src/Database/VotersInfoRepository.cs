@@ -17,7 +17,7 @@ namespace Welritec.SCMS.Apps.Database
 
         public VotersInfoRepository(DatabaseContext databaseContext)
         {
-            _databaseContext = databaseContext ?? throw new ArgumentNullException("dbContext");
+            _databaseContext = databaseContext ?? throw new ArgumentNullException(nameof(databaseContext));
         }
 
         private readonly DatabaseContext _databaseContext;
@@ -28,7 +28,7 @@ namespace Welritec.SCMS.Apps.Database
             try
             {
                 Log.Trace(strForVoters + id);
-                var rVoterInfo = new List<VoterInfo>();
+                List<VoterInfo> household;
                 // A voter with a null or empty Name is treated as not found.
                 var voter = _databaseContext.Voters.FirstOrDefault(x => x.Id == id && x.Name != null && x.Name.Length > 0);
                 if (voter != null)
@@ -39,10 +39,10 @@ namespace Welritec.SCMS.Apps.Database
                     _databaseContext.SaveChanges();
 
                     // The household is every other voter with the same GNo and BId.
-                    rVoterInfo = _databaseContext.Voters.Where(x => x.Id != voter.Id && x.GNo == voter.GNo && x.BId == voter.BId).ToList();
-                    if (rVoterInfo != null && rVoterInfo.Count > 0)
+                    household = _databaseContext.Voters.Where(x => x.Id != voter.Id && x.GNo == voter.GNo && x.BId == voter.BId).ToList();
+                    if (household != null && household.Count > 0)
                     {
-                        ret.Result.AddRange(rVoterInfo);
+                        ret.Result.AddRange(household);
                     }
                     // The looked-up voter always sits at index 0, ahead of the household.
                     ret.Result.Insert(0, voter);
@@ -159,8 +159,8 @@ namespace Welritec.SCMS.Apps.Database
                 int cnt = 0;
                 foreach (var v in voterList)
                 {
-                    var ret1 = _databaseContext.Voters.Find(v.Id);
-                    if (ret1 == null)
+                    var existing = _databaseContext.Voters.Find(v.Id);
+                    if (existing == null)
                     {
                         if (_databaseContext.Voters.Add(v).State == EntityState.Added)
                         {
@@ -172,14 +172,14 @@ namespace Welritec.SCMS.Apps.Database
                         // Only a strictly newer TS wins. With a local TS of 100, an incoming 150
                         // is copied and an incoming 100 is skipped. UB keeps its local value once
                         // set.
-                        if (ret1.TS < v.TS)
+                        if (existing.TS < v.TS)
                         {
-                            ret1.TS = v.TS;
-                            ret1.P = v.P;
-                            ret1.PA = v.PA;
-                            ret1.PAL = v.PAL;
-                            ret1.RV = v.RV;
-                            ret1.UB = ret1.UB ?? v.UB;
+                            existing.TS = v.TS;
+                            existing.P = v.P;
+                            existing.PA = v.PA;
+                            existing.PAL = v.PAL;
+                            existing.RV = v.RV;
+                            existing.UB = existing.UB ?? v.UB;
                             cnt++;
                         }
                     }
@@ -272,8 +272,7 @@ namespace Welritec.SCMS.Apps.Database
             {
                 Log.Trace("From voterlist");
                 // Max throws on an empty or null list; Result then stays -1 with GenericUnknown.
-                var maxTime = voterInfoList.Max(x => x.TS);
-                ret.Result = maxTime;
+                ret.Result = voterInfoList.Max(x => x.TS);
                 Log.Trace(voterInfoList != null);
             }
             catch (Exception e)
@@ -289,9 +288,7 @@ namespace Welritec.SCMS.Apps.Database
             var ret = new ApiResult<List<VoterInfo>>(new List<VoterInfo>());
             try
             {
-                var gettaskResult = _databaseContext.Voters.Where(v => v.UB == markedBy);
-                var voterlist = await gettaskResult.ToListAsync();
-                ret.Result = voterlist;
+                ret.Result = await _databaseContext.Voters.Where(v => v.UB == markedBy).ToListAsync();
             }
             catch (Exception)
             {
@@ -306,8 +303,7 @@ namespace Welritec.SCMS.Apps.Database
         {
             try
             {
-                var voters = _databaseContext.Voters;
-                await voters.ForEachAsync(v =>
+                await _databaseContext.Voters.ForEachAsync(v =>
                 {
                     // Images that have not arrived yet stay empty, as FName does.
                     v.Adrress = new byte[v.Adrress?.Length ?? 0];

@@ -47,7 +47,7 @@ namespace Welritec.SCMS.Apps.Services
                     {
                         Sync();
                         // Thread.Sleep holds a pool thread for the whole 10 minutes.
-                        Thread.Sleep(TimeSpan.FromMinutes(10));
+                        Thread.Sleep(TimeSpan.FromMilliseconds(Constant.SyncDelay));
                     }
                 });
                 Task.Run(async () => { await SyncUpGeolocationsThread(); });
@@ -166,20 +166,20 @@ namespace Welritec.SCMS.Apps.Services
                         {
                             // Voters whose Name is still null or empty have no detail images yet.
                             // Fifteen are picked per pass, by fewest tries, then block, then GNo.
-                            var geotagsToSync = db.Voters
+                            var votersWithoutImages = db.Voters
                                                                   .OrderBy(x => x.DownloadTries)
                                                                   .ThenBy(x => x.BId)
                                                                   .ThenBy(x => x.GNo)
                                                                   .Where(x => x.Name == null || x.Name.Length == 0)
                                                                   .Select(x => new { x.GNo, x.BId })
                                                                   .Take(15).ToList();
-                            if (geotagsToSync.Count == 0)
+                            if (votersWithoutImages.Count == 0)
                             {
                                 Thread.Sleep(TimeSpan.FromMinutes(1));
                                 continue;
                             }
-                            List<string> gharanaNos       = geotagsToSync.Select(x => x.GNo).Distinct().ToList();
-                            var nextItem                  = geotagsToSync.FirstOrDefault();
+                            List<string> gharanaNos       = votersWithoutImages.Select(x => x.GNo).Distinct().ToList();
+                            var nextItem                  = votersWithoutImages.FirstOrDefault();
                             // This takes every voter in the first item's block that shares a GNo
                             // with the batch, so more than 15 ids can be requested. Batch items
                             // from other blocks wait for a later pass.
@@ -316,7 +316,7 @@ namespace Welritec.SCMS.Apps.Services
                             // Started and the start time, in Unix milliseconds, are saved before
                             // the network call, so an interrupted job still shows as started.
                             blockCode.DownStatus = JobStatus.Started;
-                            blockCode.JobStartedAt = (long)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                            blockCode.JobStartedAt = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                             uow.BlockCodesRepository.Update(blockCode);
                             var voterWebApi = await VoterApiHelper.SyncDownAsync(blockCode.DownSyncTime, blockCode.BId);
                             if (voterWebApi.Status == ApiStatus.Ok)
@@ -349,7 +349,7 @@ namespace Welritec.SCMS.Apps.Services
                             // failure ends with UpStatus Failed.
                             bool success = voterDB.Status == ApiStatus.Ok;
                             blockCode.UpStatus = JobStatus.Started;
-                            blockCode.JobStartedAt = (long)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                            blockCode.JobStartedAt = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                             if (success) success = uow.BlockCodesRepository.Update(blockCode);
                             if (success)
                                 success = (await VoterApiHelper.SyncUpAsync(voterDB.Result)).Status == ApiStatus.Ok;

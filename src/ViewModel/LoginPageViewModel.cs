@@ -284,30 +284,28 @@ namespace Welritec.SCMS.Apps.ViewModel {
 
         private async void OnNavigateNext() {
 
-            bool res = true;
-
             // Without a selection, the message is shown and the wizard stays on this stage.
             if (this.Constituency == null) {
                 Popup.Show("فہرست سے حلقے کا یا پی پی انتخاب کریں", "SCMS");
-                Log.Trace(res);
+                Log.Trace(true);
                 return;
             }
 
             this.IsBusy = true;
 
-            var revert = await GeoLocationAPI.UpdateUserGeoLocation(this.Constituency.Id, this.Constituency.Code);
+            var result = await GeoLocationAPI.UpdateUserGeoLocation(this.Constituency.Id, this.Constituency.Code);
             this.IsBusy = false;
 
-            if (revert.Status == ApiStatus.Ok) {
+            if (result.Status == ApiStatus.Ok) {
                 // Saved only after the server accepts the constituency, so the next start restores
                 // a confirmed level.
                 Settings.GeoLocationType = (byte)this.AccessLevel;
                 this.OnNavigate(true);
             } else {
-                Popup.Show<Boolean>(revert, "SCMS");
+                Popup.Show<Boolean>(result, "SCMS");
             }
             
-            Log.Trace(res);
+            Log.Trace(true);
         }
     }
 }

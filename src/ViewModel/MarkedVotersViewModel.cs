@@ -73,13 +73,13 @@ namespace Welritec.SCMS.Apps.ViewModel {
             using (var unitOfWork= new UnitOfWork()) {
                 // Marked voters are stored per mobile number, keyed by the number saved in
                 // Settings.
-                var resutl = await unitOfWork.VotersInfoRepository.GetMarkedVoter(Settings.Mobile);
+                var result = await unitOfWork.VotersInfoRepository.GetMarkedVoter(Settings.Mobile);
                 // An empty local list counts as "not downloaded yet" and triggers a download.
-                if (resutl.Result.Count == 0) {
+                if (result.Result.Count == 0) {
                     await this.DownloadMarkedVoters();
                     return;
                 }
-                this.MarkedVoters = new ObservableCollection<VoterInfo>(resutl.Result);
+                this.MarkedVoters = new ObservableCollection<VoterInfo>(result.Result);
             }
         }
 

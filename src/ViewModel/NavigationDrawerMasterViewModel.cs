@@ -38,13 +38,13 @@ namespace Welritec.SCMS.Apps.ViewModel {
         public ObservableCollection<NavigationDrawerMenuItem> MenuItems { get; set; }
 
 
-        private NavigationDrawerMenuItem _selectedItem;
+        private NavigationDrawerMenuItem _selectedPage;
         public NavigationDrawerMenuItem SelectedPage {
             get {
-                return this._selectedItem;
+                return this._selectedPage;
             }
             set {
-                this.SetProperty(ref _selectedItem, value);
+                this.SetProperty(ref _selectedPage, value);
             }
         }
 
